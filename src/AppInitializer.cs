@@ -57,6 +57,7 @@ public class AppInitializer : MonoBehaviour {
             DataKeys.StageDataDict.ToString(),
             DataKeys.StageStatusDict.ToString()
         });
+        DataSerializer.SetData(DataKeys.NotificationLaunchCount.ToString(), DataSerializer.GetData<int>(DataKeys.NotificationLaunchCount.ToString()) + 1);
     }
 
     void Awake()

@@ -18,7 +18,7 @@ public class ColorCode
         new Dictionary<StageParam.ModeValue, Dictionary<StageParam.LevelValue, string>>
         {
             {
-                StageParam.ModeValue.Begginer,
+                StageParam.ModeValue.Beginner,
                 new Dictionary<StageParam.LevelValue, string>
                 {
                     {StageParam.LevelValue.Level_1, "26af55"},

@@ -87,11 +87,11 @@ public class GameCenterManager {
 		{Achievements.Cleared_Expert_Lv3, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Expert, StageParam.LevelValue.Level_3}},
 		{Achievements.Cleared_Expert_Lv4, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Expert, StageParam.LevelValue.Level_4}},
 		{Achievements.Cleared_Expert_Lv5, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Expert, StageParam.LevelValue.Level_5}},
-		{Achievements.Cleared_Professional_Lv1, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Expert, StageParam.LevelValue.Level_1}},
-		{Achievements.Cleared_Professional_Lv2, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Expert, StageParam.LevelValue.Level_2}},
-		{Achievements.Cleared_Professional_Lv3, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Expert, StageParam.LevelValue.Level_3}},
-		{Achievements.Cleared_Professional_Lv4, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Expert, StageParam.LevelValue.Level_4}},
-		{Achievements.Cleared_Professional_Lv5, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Expert, StageParam.LevelValue.Level_5}},
+		{Achievements.Cleared_Professional_Lv1, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Professional, StageParam.LevelValue.Level_1}},
+		{Achievements.Cleared_Professional_Lv2, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Professional, StageParam.LevelValue.Level_2}},
+		{Achievements.Cleared_Professional_Lv3, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Professional, StageParam.LevelValue.Level_3}},
+		{Achievements.Cleared_Professional_Lv4, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Professional, StageParam.LevelValue.Level_4}},
+		{Achievements.Cleared_Professional_Lv5, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Professional, StageParam.LevelValue.Level_5}},
 		{Achievements.Cleared_Master_Lv1, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Master, StageParam.LevelValue.Level_1}},
 		{Achievements.Cleared_Master_Lv2, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Master, StageParam.LevelValue.Level_2}},
 		{Achievements.Cleared_Master_Lv3, new object[]{AchievementType.ClearedStage, StageParam.ModeValue.Master, StageParam.LevelValue.Level_3}},
@@ -129,6 +129,7 @@ public class GameCenterManager {
 	
 	public static void ReportAllScores() {
 		ReportScore(LeaderBoards.ClearedStage, StageParam.GetClearedCount());
+		ReportScore(LeaderBoards.StarCount, StageParam.GetStarCount());
 	}
 	
 	/// <summary>

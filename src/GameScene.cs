@@ -304,7 +304,7 @@ public class GameScene : SceneBase {
 			Level = Model.Level.Value,
 			Stage = Model.Stage.Value,
 			MoveCount = Model.MoveCount.Value,
-			MyBestCount = Mathf.Min(Model.MoveCount.Value, Model.MyBestCount.Value),
+			MyBestCount = Model.MyBestCount.Value == 0 ? Model.MoveCount.Value : Mathf.Min(Model.MoveCount.Value, Model.MyBestCount.Value),
 			StageBestCount = Model.StageBestCount.Value,
 			StarCount = starCount,
 			BeforeStatus = beforeStatus

@@ -3,6 +3,8 @@ using System.Linq;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using System;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// 画面遷移関連の共通処理

@@ -49,10 +49,6 @@ public class ResultReviewScene : SceneBase {
             AdManager.RectangleAd.Show();
         });
 
-        // The mode and level in this label are the fields set in Initialize, so it runs after
-        // Initialize if SceneBase calls BeforeInitialize first.
-        AnalyticsManager.Review("stage_clear-" + mode + "-" + level);
-
         // 閉じる
         closeButton.OnClickAsObservable().Subscribe(_ => {
             // Input is blocked while the panel slides out, so a second tap cannot start another
@@ -95,6 +91,8 @@ public class ResultReviewScene : SceneBase {
 
         mode = param.Mode;
         level = param.Level;
+        // The mode and level in this label are the fields just set.
+        AnalyticsManager.Review("stage_clear-" + mode + "-" + level);
 
         // ボタンの色を変えます
         reviewButton.image.color = ColorCode.GetColor(mode, level);

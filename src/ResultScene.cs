@@ -248,15 +248,17 @@ public class ResultScene : SceneBase {
             // the first time.
             var openFlag = Model.BeforeStatus == StageParam.StageStatus.OPEN;
             var modeClearCount = StageParam.GetClearedCount(Model.Mode.Value);
+            var opened = false;
             // A first clear that brings the mode's cleared count to exactly 5 opens the next-mode
-            // overlay, but only for modes up to Hard. The review prompt is then skipped on this
+            // overlay, but only for modes up to Professional. The review prompt is then skipped on this
             // clear.
-            if (openFlag && Model.Mode.Value <= StageParam.ModeValue.Hard && modeClearCount == 5) {
+            if (openFlag && Model.Mode.Value <= StageParam.ModeValue.Professional && modeClearCount == 5) {
                 var param3 = new StageParam {
                     Mode = Model.Mode.Value,
                 };
 
                 NavigationService.NavigateAsync("ResultNextModeScene", param3, LoadSceneMode.Additive).Subscribe();
+                opened = true;
             }
             else if (openFlag) {
                 // レビューを促す
@@ -267,7 +269,11 @@ public class ResultScene : SceneBase {
                     };
 
                     NavigationService.NavigateAsync("ResultReviewScene", param4, LoadSceneMode.Additive).Subscribe();
+                    opened = true;
                 }
+            }
+            if (!opened && !DataSerializer.GetData<bool>(DataKeys.NotificationSet.ToString()) && DataSerializer.GetData<int>(DataKeys.NotificationLaunchCount.ToString()) >= 3) {
+                NavigationService.NavigateAsync("ResultNotificationScene", new StageParam(), LoadSceneMode.Additive).Subscribe();
             }
         });
     }

@@ -60,9 +60,9 @@ public class StageButton : MonoBehaviour {
             icon.sprite = sprite;
             // The icon is resized to the sprite's own pixel size.
             icon.GetComponent<RectTransform>().sizeDelta = sprite.rect.size;
-            // LOCK is grey and not tappable, OPEN is white with level-coloured text, and any other
+            // LOCKED is grey and not tappable, OPEN is white with level-coloured text, and any other
             // status is a level-coloured fill with white text.
-            if (status == StageParam.StageStatus.LOCK) {
+            if (status == StageParam.StageStatus.LOCKED) {
                 button.image.color = Color.gray;
                 text.color = Color.white;
                 button.interactable = false;

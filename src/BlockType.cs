@@ -1,0 +1,7 @@
+/// <summary>
+/// ブロックの向き
+/// </summary>
+public enum BlockType {
+	Vertical,
+	Horizontal
+}
