@@ -18,20 +18,11 @@ public class GameTests : GameTest
 		return Navigate<GameScene>(new StageParam { Mode = mode, Level = level, Stage = stage });
 	}
 
-	/// <summary>Drags block n by (dx, dy) cells, y up.</summary>
-	static void Drag(int n, float dx, float dy)
-	{
-		var p = Block(n).transform.position;
-		Play(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", p.x, p.y, dx * Cell.Width, dy * Cell.Width));
-	}
-
 	static (int, int) At(int n)
 	{
 		var c = Block(n).Model.Cell;
 		return (c.Row, c.Col);
 	}
-
-	static string Text(object owner, string field) { return Field<Text>(owner, field).text; }
 
 	static bool Enabled(string button) { return Field<Button>(Find<GameScene>(), button).interactable; }
 

@@ -79,19 +79,27 @@ public abstract class GameTest : IDisposable
 		throw new MissingFieldException(owner.GetType().Name, name);
 	}
 
+	protected static string Text(object owner, string field)
+	{
+		return Field<UnityEngine.UI.Text>(owner, field).text;
+	}
+
 	protected static BlockPresenter Block(int number)
 	{
 		return UnityEngine.Object.FindObjectsOfType<BlockPresenter>().Single(b => b.Model.Number == number);
 	}
 
-	/// <summary>Drags a block by whole cells along its axis, as a player would.</summary>
+	/// <summary>Drags block n by (dx, dy) cells, y up, as a player would.</summary>
+	protected static void Drag(int n, float dx, float dy)
+	{
+		var p = Block(n).transform.position;
+		Play(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", p.x, p.y, dx * Cell.Width, dy * Cell.Width));
+	}
+
+	/// <summary>Drags a block by whole cells along its axis.</summary>
 	protected static void Move(int number, char direction, int length)
 	{
-		var pos = Block(number).transform.position;
-		var d = length * Cell.Width;
-		var dx = direction == 'r' ? d : direction == 'l' ? -d : 0;
-		var dy = direction == 't' ? d : direction == 'b' ? -d : 0;
-		Play(string.Format(CultureInfo.InvariantCulture, "drag {0} {1} {2} {3}", pos.x, pos.y, dx, dy));
+		Drag(number, direction == 'r' ? length : direction == 'l' ? -length : 0, direction == 't' ? length : direction == 'b' ? -length : 0);
 	}
 
 	/// <summary>Plays the stage's solution, then slides the goal block out.</summary>

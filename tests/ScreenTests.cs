@@ -46,8 +46,6 @@ public class ScreenTests : GameTest
 		return panel;
 	}
 
-	static string Text(Component owner, string name) { return Field<Text>(owner, name).text; }
-
 	/// <summary>Job 2: the panel of the mode passed in, else the last played, else Beginner; swipes; ranking.</summary>
 	[Fact]
 	public void TopScreenOpensOnModeAndSwipesBetweenPanels()
