@@ -3,7 +3,7 @@
  * then starts analytics, ads, audio, sign-in and push messaging. It unpacks the bundled stage data
  * on first run and preloads the saved stage tables. While the app runs, the same object saves all
  * pending data whenever the app is paused or quits. It also downloads a share image once, if that
- * file is missing.
+ * file is missing, and counts each start as a launch.
  */
 using UnityEngine;
 using System.IO;

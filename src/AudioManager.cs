@@ -44,7 +44,11 @@ public class AudioManager {
 		seSource.PlayOneShot(load(se.ToString()));
 	}
 
+	// 再生中の曲ならそのまま続ける
 	public static void PlayBGM(BGM bgm) {
+		if (bgmSource.isPlaying && bgmSource.clip.name == bgm.ToString()) {
+			return;
+		}
 		bgmSource.clip = load(bgm.ToString());
 		bgmSource.Play();
 	}

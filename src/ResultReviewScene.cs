@@ -91,7 +91,6 @@ public class ResultReviewScene : SceneBase {
 
         mode = param.Mode;
         level = param.Level;
-        // The mode and level in this label are the fields just set.
         AnalyticsManager.Review("stage_clear-" + mode + "-" + level);
 
         // ボタンの色を変えます

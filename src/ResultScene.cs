@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 /// <summary>
 /// Result screen shown after a stage is cleared. Fills the model from the incoming StageParam,
 /// shows stars, move and best counts, then may open the next-mode or review overlay once the
-/// animation ends.
+/// animation ends, or else the notification dialog.
 /// </summary>
 public class ResultScene : SceneBase {
     [SerializeField]

@@ -51,12 +51,10 @@ public class SequenceAction {
 		}
 	}
 
-	// 待ち時間はシーンをまたいで残る隠しオブジェクトのコルーチンで数える
+	// 待ち時間は今のシーンのオブジェクトのコルーチンで数える。シーンが切り替わると待ちも終わる
 	private static void wait(float seconds, Action action) {
 		if (behaviour == null) {
 			var go = new GameObject("~SequenceAction");
-			go.hideFlags = HideFlags.HideAndDontSave;
-			GameObject.DontDestroyOnLoad(go);
 			behaviour = go.AddComponent<SequenceBehaviour>();
 		}
 		behaviour.StartCoroutine(waitAndInvoke(seconds, action));

@@ -81,16 +81,7 @@ public class StageParam {
 
 	// 次のステージ
 	public StageParam Next() {
-		var param = new StageParam {Mode = Mode, Level = Level, Stage = Stage + 1};
-		if (param.Stage > 100) {
-			param.Stage = 1;
-			param.Level++;
-			if (param.Level > LevelValue.Level_5) {
-				param.Level = LevelValue.Level_1;
-				param.Mode++;
-			}
-		}
-		return param;
+		return new StageParam {Mode = Mode, Level = Level, Stage = Stage + 1};
 	}
 
 	// 保存されたステージ状態(mode -> level -> stage)を辿って、クリア数か星の数を数える

@@ -67,8 +67,11 @@ public class TopScene : SceneBase {
         rankingButton.OnClickAsObservable().Subscribe(_ => GameCenterManager.ShowRanking());
         achievementButton.OnClickAsObservable().Subscribe(_ => GameCenterManager.ShowAchievement());
 
-        // パネル1枚分の幅ずつ横にスライドする
-        Model.PanelNumber.Subscribe(number => LeanTween.moveX(panelsRT, -number * canvasScaler.referenceResolution.x, 0.3f));
+        // パネル1枚分の幅ずつ横にスライドする。動いている途中なら止めてから動かす
+        Model.PanelNumber.Subscribe(number => {
+            LeanTween.cancel(panelsRT.gameObject);
+            LeanTween.moveX(panelsRT, -number * canvasScaler.referenceResolution.x, 0.3f);
+        });
 
         // A mostly horizontal swipe of more than 50 moves one panel: a left swipe shows the next
         // mode. No panel lies beyond the first or the fourth.

@@ -43,14 +43,16 @@ public class AppTests : GameTest
 		EngineLoop.Frame();
 	}
 
-	/// <summary>HTTP on loopback: the n-th request (from 0) is answered answer(n).</summary>
+	/// <summary>HTTP on loopback: the n-th request (from 0) for a path is answered answer(n, path).</summary>
 	sealed class Server : IDisposable
 	{
 		readonly HttpListener listener = new HttpListener();
 		public readonly List<string> Paths = new List<string>();
 		public readonly string Url;
 
-		public Server(Func<int, string> answer)
+		public Server(Func<int, string> answer) : this((n, path) => Encoding.UTF8.GetBytes(answer(n))) { }
+
+		public Server(Func<int, string, byte[]> answer)
 		{
 			var probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -63,8 +65,9 @@ public class AppTests : GameTest
 					while (true) {
 						var context = listener.GetContext();
 						int n;
-						lock (Paths) { n = Paths.Count; Paths.Add(context.Request.Url.PathAndQuery); }
-						var body = Encoding.UTF8.GetBytes(answer(n));
+						var path = context.Request.Url.PathAndQuery;
+						lock (Paths) { n = Paths.Count; Paths.Add(path); }
+						var body = answer(n, path);
 						context.Response.OutputStream.Write(body, 0, body.Length);
 						context.Response.Close();
 					}
@@ -89,50 +92,42 @@ public class AppTests : GameTest
 		Func<int> launches = () => Reread(() => DataSerializer.GetData<int>(DataKeys.NotificationLaunchCount.ToString()));
 		Assert.Equal(1, launches());
 		RunUntil(() => File.Exists(Properties.ShareImageFilePath));
-		Assert.True(File.Exists(Properties.ShareImageFilePath));
+		File.Delete(Properties.ShareImageFilePath);
 
 		var stamp = File.GetLastWriteTimeUtc(DataSerializer.GetFilePath(DataKeys.StageDataDict.ToString()));
-		var bundled = Resources.Load<TextAsset>("properties").text;
+		var bundled = Encoding.UTF8.GetBytes(Resources.Load<TextAsset>("properties").text);
+		var image = BigGustave.PngBuilder.Create(4, 2, false).SetPixel(200, 10, 30, 3, 1).Save();
 		StopDownloads();
-		using (var server = new Server(n => bundled)) {
+		using (var server = new Server((n, path) => path.StartsWith("/unblock/share.png") ? image : bundled)) {
 			Environment.SetEnvironmentVariable("URL_HOST_MAP", "cdn.example=" + server.Url);
+			AppInitializer.Initialize();
+			RunUntil(() => File.Exists(Properties.ShareImageFilePath) && UnityEngine.Object.FindObjectsOfType<DataDownload>().Length == 0);
+			var share = BigGustave.Png.Open(File.ReadAllBytes(Properties.ShareImageFilePath));
+			Assert.Equal((4, 2, 200, 10, 30), (share.Width, share.Height, share.GetPixel(3, 1).R, share.GetPixel(3, 1).G, share.GetPixel(3, 1).B));
 			AppInitializer.Initialize();
 			RunUntil(() => UnityEngine.Object.FindObjectsOfType<DataDownload>().Length == 0);
 			Assert.Single(UnityEngine.Object.FindObjectsOfType<AppInitializer>());
 			Assert.Contains(server.Requests, p => p.StartsWith("/unblock/properties.json"));
-			Assert.DoesNotContain(server.Requests, p => p.StartsWith("/unblock/share.png"));
+			Assert.Single(server.Requests, p => p.StartsWith("/unblock/share.png"));
 		}
-		Assert.Equal(2, launches());
+		Assert.Equal(3, launches());
 		Assert.Equal(stamp, File.GetLastWriteTimeUtc(DataSerializer.GetFilePath(DataKeys.StageDataDict.ToString())));
 	}
 
 	[Fact]
 	public void SavesPendingDataOnPauseAndQuit()
 	{
-		Func<int> saved = () => Reread(() => DataSerializer.GetData<int>("t1"));
+		Func<int> saved = () => Reread(() => DataSerializer.GetData("t1", 7));
+		Assert.False(DataSerializer.ExistsData("t1"));
+		Assert.Equal(7, saved());
 		DataSerializer.SetData("t1", 1, false);
-		Assert.Equal(0, saved());
+		Assert.True(DataSerializer.ExistsData("t1"));
+		Assert.Equal(7, saved());
 		Play("pause");
 		Assert.Equal(1, saved());
 		DataSerializer.SetData("t1", 2, false);
 		EngineLoop.SendToAll("OnApplicationQuit");
 		Assert.Equal(2, saved());
-	}
-
-	[Fact]
-	public void DataSerializerWritesOnApplyAndReloads()
-	{
-		Assert.Equal(7, DataSerializer.GetData("a", 7));
-		Assert.False(DataSerializer.ExistsData("a"));
-		DataSerializer.SetData("a", "x", false);
-		Assert.True(DataSerializer.ExistsData("a"));
-		Assert.Equal("x", DataSerializer.GetData<string>("a"));
-		Assert.False(Reread(() => DataSerializer.ExistsData("a")));
-		var applied = false;
-		DataSerializer.Apply(() => applied = true);
-		Assert.True(applied);
-		Assert.Equal("x", Reread(() => DataSerializer.GetData<string>("a")));
-		Assert.True(Reread(() => DataSerializer.ExistsData("a")));
 	}
 
 	[Fact]
@@ -196,21 +191,15 @@ public class AppTests : GameTest
 		}
 	}
 
+	/// <summary>Job 17: opening a stage captures the square board area to a PNG, and the capture object goes.</summary>
 	[Fact]
-	public void CaptureWritesPngOfRect()
+	public void GameScreenCapturesTheBoard()
 	{
-		var path = Path.Combine(Application.persistentDataPath, "shot.png");
-		var done = false;
-		var before = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>();
-		ScreenshotManager.TakeCapture(path, new Rect(0, 0, 300, 200), () => done = true);
-		var temp = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Except(before).Single();
-		EngineLoop.Run(0.1f);
-		var png = File.ReadAllBytes(path);
-		Func<int, int> word = i => png[i] << 24 | png[i + 1] << 16 | png[i + 2] << 8 | png[i + 3];
-		Assert.Equal(300, word(16));
-		Assert.Equal(200, word(20));
-		Assert.True(done);
-		Assert.True(temp == null);
+		Assert.False(File.Exists(Properties.ScreenShotImageFilePath));
+		Navigate<GameScene>(new StageParam { Mode = StageParam.ModeValue.Expert, Level = StageParam.LevelValue.Level_1, Stage = 1 });
+		var shot = BigGustave.Png.Open(File.ReadAllBytes(Properties.ScreenShotImageFilePath));
+		Assert.Equal((Screen.width, Screen.width), (shot.Width, shot.Height));
+		Assert.DoesNotContain(UnityEngine.Object.FindObjectsOfType<MonoBehaviour>(), b => b.GetType().Name == "ScreenshotBehaviour");
 	}
 
 	static GameObject Blank(string name)

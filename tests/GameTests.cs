@@ -216,6 +216,12 @@ public class GameTests : GameTest
 			Assert.Equal(status, DataUtils.GetData<StageParam.StageStatus>(Statuses, mode, level, stage));
 			Assert.Equal(best, DataUtils.GetData<int>(Bests, mode, level, stage));
 		}
+		// The result screen covers the board's buttons.
+		var moves = Find<GameScene>().Model.MoveCount.Value;
+		Play("click revertButton");
+		Assert.Equal(moves, Find<GameScene>().Model.MoveCount.Value);
+		Play("click nextButton");
+		Assert.Equal(stage + 1, Find<GameScene>().Model.Stage.Value);
 		Assert.Equal(StageParam.StageStatus.STAR2, DataUtils.GetData<StageParam.StageStatus>(Statuses, mode, level, 99));
 		Assert.Equal(StageParam.StageStatus.OPEN, DataUtils.GetData<StageParam.StageStatus>(Statuses, mode, level, 100));
 		Assert.False(DataUtils.ExistsData(Statuses, mode, level, 101));

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using UniRx;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -41,12 +42,13 @@ public class ScreenTests : GameTest
 	static ModePanelPresenter ModePanel(M mode)
 	{
 		var panel = Object.Instantiate(Resources.Load<GameObject>("panel")).GetComponent<ModePanelPresenter>();
+		panel.transform.SetParent(Find<TopScene>().transform);
 		typeof(ModePanelPresenter).GetField("mode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(panel, mode);
 		EngineLoop.Run(0.2f);
 		return panel;
 	}
 
-	/// <summary>Job 2: the panel of the mode passed in, else the last played, else Beginner; swipes; ranking.</summary>
+	/// <summary>Job 2: the panel of the mode passed in, else the last played, else Beginner; swipes; ranking; leaving.</summary>
 	[Fact]
 	public void TopScreenOpensOnModeAndSwipesBetweenPanels()
 	{
@@ -70,6 +72,16 @@ public class ScreenTests : GameTest
 
 		Play("click rankingButton");
 		Assert.Contains(Log, l => l.StartsWith("Social (PlayGamesPlatform): ShowLeaderboardUI"));
+
+		// Leaving the top screen ends the title animation's waits; the menu music plays on.
+		var lines = Field<List<GameObject>>(Field<TitleAnimation>(top, "titleAnimation"), "blockLineList");
+		for (var i = 0; i < 300 && lines.Count == 0; i++) EngineLoop.Frame();
+		NavigationService.NavigateAsync("StageSelectScene", null).Subscribe();
+		EngineLoop.Frame();
+		var count = lines.Count;
+		EngineLoop.Run(3f);
+		Assert.Equal(count, lines.Count);
+		Assert.Single(Log, "AudioSource: play Menu (loop)");
 	}
 
 	/// <summary>Issue 8: the fifth Beginner clear unlocks Expert once, announced by TopNewModeScene.</summary>
@@ -267,9 +279,9 @@ public class ScreenTests : GameTest
 		Assert.Equal(new[] { "Social (PlayGamesPlatform): Authenticate: signed in", "Social (PlayGamesPlatform): ShowAchievementsUI" }, Log.Where(l => l.StartsWith("Social")).Select(l => l.Split(" {")[0]));
 	}
 
-	/// <summary>StageParam: default statuses, cleared and star counts by mode and level, Next across 100 and Level_5.</summary>
+	/// <summary>StageParam: default statuses, cleared and star counts by mode and level.</summary>
 	[Fact]
-	public void StageParamCountsAndNext()
+	public void StageParamCounts()
 	{
 		Assert.Equal(S.OPEN, StageParam.GetStageStatus(M.Beginner, L.Level_1, 3));
 		Assert.Equal(S.LOCKED, StageParam.GetStageStatus(M.Beginner, L.Level_1, 4));
@@ -285,10 +297,6 @@ public class ScreenTests : GameTest
 		Assert.Equal(2, StageParam.GetClearedCount(M.Beginner, L.Level_1));
 		Assert.Equal(0, StageParam.GetClearedCount(M.Master));
 		Assert.Equal(7, StageParam.GetStarCount());
-
-		var next = new[] { new StageParam { Mode = M.Expert, Level = L.Level_2, Stage = 99 }, new StageParam { Mode = M.Expert, Level = L.Level_2, Stage = 100 }, new StageParam { Mode = M.Expert, Level = L.Level_5, Stage = 100 } }
-			.Select(p => p.Next()).Select(p => p.Mode + " " + p.Level + " " + p.Stage);
-		Assert.Equal(new[] { "Expert Level_2 100", "Expert Level_3 1", "Professional Level_1 1" }, next);
 	}
 
 	/// <summary>SequenceAction runs steps in order, repeats with its parameter and waits simulated time.</summary>

@@ -61,6 +61,7 @@ static class Program
                 if (words.Length < 2 || words.Length > 2 && !int.TryParse(words[2], out n)) return -1;
                 var button = FindObjectsOf<Button>().Where(b => b.name == words[1]).Skip(n - 1).FirstOrDefault();
                 if (button == null) Console.WriteLine("no button " + words[1] + " #" + n);
+                else if (EngineLoop.Covered(button)) Console.WriteLine("button " + words[1] + " is covered");
                 else if (button.interactable) guard(button.onClick.Invoke);
                 return 1f;
             case "drag":
@@ -78,12 +79,16 @@ static class Program
         return -1;
     }
 
-    // Presses on the mouse-draggable object nearest (x, y), moves by (dx, dy) over ten frames, releases.
+    // Presses on the mouse-draggable object nearest (x, y), unless it is covered, moves by (dx, dy) over ten frames, releases.
     static void drag(float x, float y, float dx, float dy)
     {
         var target = draggables().OrderBy(b => Math.Abs(b.transform.position.x - x) + Math.Abs(b.transform.position.y - y)).FirstOrDefault();
         if (target == null) {
             Console.WriteLine("nothing to drag");
+            return;
+        }
+        if (EngineLoop.Covered(target)) {
+            Console.WriteLine(target.name + " is covered");
             return;
         }
         Input.SetMouse(Camera.main.WorldToScreenPoint(new Vector3(x, y, 0f)), true);
@@ -100,9 +105,11 @@ static class Program
     {
         Console.WriteLine("== scenes: " + string.Join(", ", Enumerable.Range(0, SceneManager.sceneCount).Select(i => SceneManager.GetSceneAt(i).name)));
         foreach (var text in FindObjectsOf<Text>()) Console.WriteLine("text " + text.name + ": " + text.text.Replace("\n", "\\n"));
-        foreach (var button in FindObjectsOf<Button>()) Console.WriteLine("button " + button.name + (button.interactable ? "" : " (not interactable)"));
-        foreach (var b in draggables()) Console.WriteLine("drag {0} at ({1:0.00}, {2:0.00})", b.name, b.transform.position.x, b.transform.position.y);
+        foreach (var button in FindObjectsOf<Button>()) Console.WriteLine("button " + button.name + (button.interactable ? "" : " (not interactable)") + covered(button));
+        foreach (var b in draggables()) Console.WriteLine("drag {0} at ({1:0.00}, {2:0.00}){3}", b.name, b.transform.position.x, b.transform.position.y, covered(b));
     }
+
+    static string covered(Component c) { return EngineLoop.Covered(c) ? " (covered)" : ""; }
 
     static T[] FindObjectsOf<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType<T>(); }
 

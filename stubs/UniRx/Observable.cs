@@ -22,12 +22,10 @@ namespace UniRx
         public T2 Item2 { get; private set; }
     }
 
-    public class Subject<T> : IObserver<T>, IObservable<T>
+    public class Subject<T> : IObservable<T>
     {
         private readonly System.Reactive.Subjects.Subject<T> subject = new System.Reactive.Subjects.Subject<T>();
         public void OnNext(T value) { subject.OnNext(value); }
-        public void OnError(Exception error) { subject.OnError(error); }
-        public void OnCompleted() { subject.OnCompleted(); }
         public IDisposable Subscribe(IObserver<T> observer) { return subject.Subscribe(observer); }
     }
 

@@ -1,4 +1,5 @@
-// Stand-in for UniRx's PresenterBase: a tree of presenters initialized together, parent first.
+// Stand-in for UniRx's PresenterBase: a tree of presenters initialized together, BeforeInitialize parent first,
+// Initialize after all children.
 using System;
 using System.Collections.Generic;
 using System.Reactive.Subjects;
@@ -35,15 +36,15 @@ namespace UniRx
             OnAwake();
         }
 
-        // A presenter no parent claimed initializes its whole tree: BeforeInitialize on all, then
-        // Initialize on all, parent before child. (A parent is created, so it starts, before its children.)
+        // A presenter no parent claimed initializes its whole tree: BeforeInitialize on all, parent before child,
+        // then Initialize on all, a parent after its whole subtree. (A parent is created, so it starts, before its children.)
         private void Start()
         {
             if (Parent != null) return;
             var tree = new List<IPresenter>();
             ((IPresenter)this).ClaimTree(null, tree);
             tree.ForEach(p => p.RunBeforeInitialize());
-            tree.ForEach(p => p.RunInitialize());
+            ((IPresenter)this).RunInitialize();
         }
 
         void IPresenter.ClaimTree(IPresenter parent, List<IPresenter> tree)
@@ -57,6 +58,7 @@ namespace UniRx
 
         void IPresenter.RunInitialize()
         {
+            foreach (var child in Children) child.RunInitialize();
             Initialize();
             initialized.OnNext(Unit.Default);
             initialized.OnCompleted();

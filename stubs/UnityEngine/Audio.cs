@@ -11,12 +11,15 @@ namespace UnityEngine {
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
 		public float volume { get; set; } = 1;
+		public bool isPlaying { get; private set; }
 
 		public void Play() {
+			isPlaying = true;
 			Debug.Log("AudioSource: play " + (clip != null ? clip.name : "nothing") + (loop ? " (loop)" : ""));
 		}
 
 		public void Stop() {
+			isPlaying = false;
 			Debug.Log("AudioSource: stop " + (clip != null ? clip.name : "nothing"));
 		}
 

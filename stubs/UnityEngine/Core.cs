@@ -87,7 +87,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; internal set; }
-        public byte[] bytes { get; internal set; }
     }
 
     public static class Resources
@@ -100,7 +99,7 @@ namespace UnityEngine
                 var full = Path.Combine(AppContext.BaseDirectory, "Resources", path);
                 var dir = Path.GetDirectoryName(full);
                 var file = Directory.Exists(dir) ? Directory.GetFiles(dir, Path.GetFileName(full) + ".*").FirstOrDefault() : null;
-                return file == null ? null : (T)(Object)new TextAsset { text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
+                return file == null ? null : (T)(Object)new TextAsset { text = File.ReadAllText(file) };
             }
             if (typeof(T) == typeof(GameObject)) return (T)(Object)new GameObject(Path.GetFileName(path)) { blank = true, asset = true };
             var asset = (T)Activator.CreateInstance(typeof(T));

@@ -65,6 +65,14 @@ namespace UnityEngine
             }
         }
 
+        // As a screen's background covers the screens below: only the last loaded scene's objects and those kept
+        // across loads take a click or drag.
+        public static bool Covered(Component c)
+        {
+            var root = c.transform.root.gameObject;
+            return !root.keep && SceneManager.scenes.Count > 0 && root != SceneManager.scenes.Last().root;
+        }
+
         static int frameRate { get { return Application.targetFrameRate > 0 ? Application.targetFrameRate : 30; } }
 
         static bool running(Behaviour b) { return !b.destroyed && b.enabled && b.gameObject.activeInHierarchy; }

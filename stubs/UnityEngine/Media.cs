@@ -32,8 +32,6 @@ namespace UnityEngine {
 		// The decoded image; null while the texture holds a blank (black) frame.
 		private Png png;
 
-		public Texture2D() { }
-
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain) {
 			this.width = width;
 			this.height = height;

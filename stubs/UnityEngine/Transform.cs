@@ -14,14 +14,11 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Transform parent { get; private set; }
         public Transform root { get { return parent == null ? this : parent.root; } }
-        public int childCount { get { return children.Count; } }
 
         public Vector3 position {
             get { return parent == null ? localPosition : parent.position + localPosition; }
             set { localPosition = parent == null ? value : value - parent.position; }
         }
-
-        public Transform GetChild(int index) { return children[index]; }
 
         public void SetParent(Transform parent) { SetParent(parent, true); }
 
