@@ -103,7 +103,8 @@ public class AppTests : GameTest
 			AppInitializer.Initialize();
 			RunUntil(() => File.Exists(Properties.ShareImageFilePath) && UnityEngine.Object.FindObjectsOfType<DataDownload>().Length == 0);
 			var share = BigGustave.Png.Open(File.ReadAllBytes(Properties.ShareImageFilePath));
-			Assert.Equal((4, 2, 200, 10, 30), (share.Width, share.Height, share.GetPixel(3, 1).R, share.GetPixel(3, 1).G, share.GetPixel(3, 1).B));
+			var pixel = share.GetPixel(3, 1);
+			Assert.Equal((4, 2, 200, 10, 30), (share.Width, share.Height, pixel.R, pixel.G, pixel.B));
 			AppInitializer.Initialize();
 			RunUntil(() => UnityEngine.Object.FindObjectsOfType<DataDownload>().Length == 0);
 			Assert.Single(UnityEngine.Object.FindObjectsOfType<AppInitializer>());
