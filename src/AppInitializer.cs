@@ -108,14 +108,19 @@ public class AppInitializer : MonoBehaviour {
 
     /// <summary>
     /// Downloads the image and saves it as a re-encoded PNG. Because Awake only starts this when
-    /// the file is missing, the download happens once per install.
+    /// the file is missing, it runs at each start until one download succeeds; a failed download
+    /// saves nothing.
     /// </summary>
     IEnumerator downloadShreImage()
     {
         WWW www = new WWW("https://cdn.example/unblock/share.png");
         yield return www;
 
-        Texture2D tex = www.texture;
-        File.WriteAllBytes(Properties.ShareImageFilePath, tex.EncodeToPNG());
+        if (www.error == null)
+        {
+            Texture2D tex = www.texture;
+            File.WriteAllBytes(Properties.ShareImageFilePath, tex.EncodeToPNG());
+        }
+        www.Dispose();
     }
 }

@@ -70,6 +70,10 @@ public class DataDownload : MonoBehaviour {
             catch (Exception)
             {
             }
+            finally
+            {
+                www.Dispose();
+            }
             // Waits 2 seconds between attempts, with no limit on how many attempts are made.
             yield return new WaitForSeconds(2.0f);
         }

@@ -136,7 +136,7 @@ public class ResultScene : SceneBase {
         // レベルを更新する
         Model.Level.Where(lv => StageParam.LevelValue.Level_1 <= lv && lv <= StageParam.LevelValue.Level_5)
                    .Where(_ => 0 <= Model.Stage.Value && Model.Stage.Value <= 100)
-                   .Select(level => string.Format("{0} - {1:D3}", level, Model.Stage))
+                   .Select(level => "Level " + (int)level + " - Stage " + Model.Stage.Value)
                    .SubscribeToText(stageText);
 
         // ステージを更新する

@@ -69,6 +69,7 @@ public class StagePresenter : PresenterBase {
     this.stageData = stageData;
     clearStageBlocks();
     Model.InitTable();
+    moveLogList.Clear();
     (Parent as GameScene).Model.MoveCount.Value = 0;
     createStageBlocks();
   }

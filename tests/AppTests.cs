@@ -43,7 +43,7 @@ public class AppTests : GameTest
 		EngineLoop.Frame();
 	}
 
-	/// <summary>HTTP on loopback: the n-th request (from 0) for a path is answered answer(n, path).</summary>
+	/// <summary>HTTP on loopback: the n-th request (from 0) for a path is answered answer(n, path), or 500 when null.</summary>
 	sealed class Server : IDisposable
 	{
 		readonly HttpListener listener = new HttpListener();
@@ -68,7 +68,8 @@ public class AppTests : GameTest
 						var path = context.Request.Url.PathAndQuery;
 						lock (Paths) { n = Paths.Count; Paths.Add(path); }
 						var body = answer(n, path);
-						context.Response.OutputStream.Write(body, 0, body.Length);
+						if (body == null) context.Response.StatusCode = 500;
+						else context.Response.OutputStream.Write(body, 0, body.Length);
 						context.Response.Close();
 					}
 				} catch (Exception) { }
@@ -91,15 +92,19 @@ public class AppTests : GameTest
 		});
 		Func<int> launches = () => Reread(() => DataSerializer.GetData<int>(DataKeys.NotificationLaunchCount.ToString()));
 		Assert.Equal(1, launches());
-		RunUntil(() => File.Exists(Properties.ShareImageFilePath));
-		File.Delete(Properties.ShareImageFilePath);
 
 		var stamp = File.GetLastWriteTimeUtc(DataSerializer.GetFilePath(DataKeys.StageDataDict.ToString()));
 		var bundled = Encoding.UTF8.GetBytes(Resources.Load<TextAsset>("properties").text);
 		var image = BigGustave.PngBuilder.Create(4, 2, false).SetPixel(200, 10, 30, 3, 1).Save();
+		var shares = 0;
+		Func<string, bool> shared = p => p.StartsWith("/unblock/share.png");
 		StopDownloads();
-		using (var server = new Server((n, path) => path.StartsWith("/unblock/share.png") ? image : bundled)) {
+		using (var server = new Server((n, path) => !shared(path) ? bundled : shares++ == 0 ? null : image)) {
 			Environment.SetEnvironmentVariable("URL_HOST_MAP", "cdn.example=" + server.Url);
+			AppInitializer.Initialize();
+			var frames = 0;
+			RunUntil(() => server.Requests.Any(shared) && ++frames > 20);
+			Assert.False(File.Exists(Properties.ShareImageFilePath));
 			AppInitializer.Initialize();
 			RunUntil(() => File.Exists(Properties.ShareImageFilePath) && UnityEngine.Object.FindObjectsOfType<DataDownload>().Length == 0);
 			var share = BigGustave.Png.Open(File.ReadAllBytes(Properties.ShareImageFilePath));
@@ -109,9 +114,9 @@ public class AppTests : GameTest
 			RunUntil(() => UnityEngine.Object.FindObjectsOfType<DataDownload>().Length == 0);
 			Assert.Single(UnityEngine.Object.FindObjectsOfType<AppInitializer>());
 			Assert.Contains(server.Requests, p => p.StartsWith("/unblock/properties.json"));
-			Assert.Single(server.Requests, p => p.StartsWith("/unblock/share.png"));
+			Assert.Equal(2, server.Requests.Count(shared));
 		}
-		Assert.Equal(3, launches());
+		Assert.Equal(4, launches());
 		Assert.Equal(stamp, File.GetLastWriteTimeUtc(DataSerializer.GetFilePath(DataKeys.StageDataDict.ToString())));
 	}
 

@@ -76,7 +76,7 @@ public class GameTests : GameTest
 		Assert.Equal("6", Text(scene, "moveCountText"));
 	}
 
-	/// <summary>Job 6: undo steps back one move, reset restores the start layout and grid; both off at 0 moves.</summary>
+	/// <summary>Job 6: undo steps back one move, reset restores the start layout and grid; both off at 0 moves; a new board drops the old moves.</summary>
 	[Fact]
 	public void UndoesAndResets()
 	{
@@ -97,6 +97,12 @@ public class GameTests : GameTest
 		Assert.False(Enabled("revertButton") || Enabled("resetButton"));
 		Drag(7, 0, -3);
 		Assert.Equal((4, 3), At(7));
+		scene.StagePresenter.InitStage(StageOf(Mode.Expert, Level.Level_1, 1));
+		EngineLoop.Frame();
+		Drag(11, 1, 0);
+		Play("click resetButton");
+		Assert.Equal(new[] { (5, 1), (2, 3) }, new[] { At(11), At(7) });
+		Assert.Equal(0, scene.Model.MoveCount.Value);
 	}
 
 	/// <summary>Job 7: a hint resets the board, frames the next move, only that block moves, undo steps back, hints reach the goal.</summary>

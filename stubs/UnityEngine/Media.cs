@@ -61,7 +61,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public class WWW : CustomYieldInstruction {
+	public class WWW : CustomYieldInstruction, IDisposable {
 		private static readonly HttpClient client = new HttpClient();
 		private readonly Task<byte[]> request;
 
@@ -96,5 +96,8 @@ namespace UnityEngine {
 		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
 
 		public Texture2D texture { get { return Texture2D.Decode(bytes); } }
+
+		// The request holds no native memory here.
+		public void Dispose() { }
 	}
 }
