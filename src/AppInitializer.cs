@@ -33,8 +33,8 @@ public class AppInitializer : MonoBehaviour {
         Input.multiTouchEnabled = false;
         Application.targetFrameRate = 30;
 
-        GameObject gav3 = Instantiate(Resources.Load<GameObject>("GAv4"));
-        gav3.transform.SetParent(go.transform);
+        GameObject gav4 = Instantiate(Resources.Load<GameObject>("GAv4"));
+        gav4.transform.SetParent(go.transform);
 
         Properties.LoadData();
 
@@ -64,7 +64,7 @@ public class AppInitializer : MonoBehaviour {
     {
         if (!File.Exists(Properties.ShareImageFilePath))
         {
-            StartCoroutine(downloadShreImage());
+            StartCoroutine(downloadShareImage());
         }
     }
 
@@ -98,12 +98,12 @@ public class AppInitializer : MonoBehaviour {
 
         byte[] encryptedBytes = System.Convert.FromBase64String(stageDataResource.text);
 
-        byte[] comprissedBytes = CryptoUtil.Decrypt(encryptedBytes, "YOUR_STAGE_DATA_KEY", "YOUR_STAGE_DATA_IV");
+        byte[] compressedBytes = CryptoUtil.Decrypt(encryptedBytes, "YOUR_STAGE_DATA_KEY", "YOUR_STAGE_DATA_IV");
 
-        byte[] uncryptedBytes = GZipUtilPlugin.Uncompress(comprissedBytes);
+        byte[] uncompressedBytes = GZipUtilPlugin.Uncompress(compressedBytes);
 
         string path = DataSerializer.GetFilePath(DataKeys.StageDataDict.ToString());
-        File.WriteAllBytes(path, uncryptedBytes);
+        File.WriteAllBytes(path, uncompressedBytes);
     }
 
     /// <summary>
@@ -111,7 +111,7 @@ public class AppInitializer : MonoBehaviour {
     /// the file is missing, it runs at each start until one download succeeds; a failed download
     /// saves nothing.
     /// </summary>
-    IEnumerator downloadShreImage()
+    IEnumerator downloadShareImage()
     {
         WWW www = new WWW("https://cdn.example/unblock/share.png");
         yield return www;

@@ -1,6 +1,6 @@
 /*
  * Fetches a URL repeatedly until a listener accepts the result, then destroys itself. The typical
- * use is Create(url).SetLoadListeneer(f). Start runs on a later frame, so a listener set in the
+ * use is Create(url).SetLoadListener(f). Start runs on a later frame, so a listener set in the
  * same frame is in place before the first request.
  */
 using UnityEngine;
@@ -24,7 +24,7 @@ public class DataDownload : MonoBehaviour {
         return download;
     }
 
-    public DataDownload SetLoadListeneer(Func<string, bool> loadListener)
+    public DataDownload SetLoadListener(Func<string, bool> loadListener)
     {
         this.loadListener = loadListener;
         return this;
@@ -52,7 +52,7 @@ public class DataDownload : MonoBehaviour {
                 // is swallowed and treated as a retry.
                 if (www.error == null)
                 {
-                    if (invokeLoadLiatener(www.text))
+                    if (invokeLoadListener(www.text))
                     {
                         break;
                     }
@@ -60,7 +60,7 @@ public class DataDownload : MonoBehaviour {
                 }
                 else
                 {
-                    if (invokeLoadLiatener(null))
+                    if (invokeLoadListener(null))
                     {
                         break;
                     }
@@ -83,7 +83,7 @@ public class DataDownload : MonoBehaviour {
     /// <summary>
     /// With no listener set, every result counts as accepted, so only one request is made.
     /// </summary>
-    bool invokeLoadLiatener(string loadedText)
+    bool invokeLoadListener(string loadedText)
     {
         if (loadListener == null)
         {

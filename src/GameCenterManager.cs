@@ -169,7 +169,7 @@ public class GameCenterManager {
 				
 				// Sent once 100 stages of that mode and level are cleared.
 				if(clearedCount >= 100) {
-					ReportAchivement(achievement);
+					ReportAchievement(achievement);
 				}
 				break;
 			case AchievementType.StarCount:
@@ -179,7 +179,7 @@ public class GameCenterManager {
 				// Star_1 through Star_100 are sent.
 				int currentCount = StageParam.GetStarCount();
 				if(currentCount >= thresholdCount) {
-					ReportAchivement(achievement);
+					ReportAchievement(achievement);
 				}
 				break;
 			}
@@ -190,7 +190,7 @@ public class GameCenterManager {
 	/// progress is a percentage, and the default 100 means fully unlocked. Equal progress is sent
 	/// again; lower progress is skipped.
 	/// </summary>
-	public static void ReportAchivement(Achievements achievement, double progress = 100) {
+	public static void ReportAchievement(Achievements achievement, double progress = 100) {
 		double reportedAchievementProgress = getReportedAchievementProgress(achievement);	// 記録済みの進捗
 		if(progress < reportedAchievementProgress) {
 			return;

@@ -17,7 +17,7 @@ public static class NavigationService {
     public static IObservable<Unit> NavigateAsync(string sceneName, object argument, LoadSceneMode mode = LoadSceneMode.Single) {
         // The argument is assigned after loading completes, on the one SceneBase whose IsLoaded is
         // still false.
-        return Observable.FromCoroutine<Unit>(observer => HyperOptimizedFastAsyncOperationLoad(SceneManager.LoadSceneAsync(sceneName, mode), observer))
+        return Observable.FromCoroutine<Unit>(observer => waitAsyncOperation(SceneManager.LoadSceneAsync(sceneName, mode), observer))
                          .Do(_ => {
                                  // 新たにロードされたシーンのSceneBaseを見つける
                                  var scenePresenters = Object.FindObjectsOfType<SceneBase>();
@@ -31,9 +31,9 @@ public static class NavigationService {
     }
 
     /// <summary>
-    /// シーンの読み込みを高速化
+    /// シーンの読み込みを待つ
     /// </summary>
-    static IEnumerator HyperOptimizedFastAsyncOperationLoad(AsyncOperation operation, IObserver<Unit> observer) {
+    static IEnumerator waitAsyncOperation(AsyncOperation operation, IObserver<Unit> observer) {
         // Yielding the operation waits until loading finishes. If it is already done, no frame is
         // waited.
         if (!operation.isDone) {

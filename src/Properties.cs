@@ -24,7 +24,7 @@ public class Properties {
 	public static void LoadData() {
 		data = parse(Resources.Load<TextAsset>("properties").text);
 		// 最新版をダウンロード。取れなかったり壊れていたらリトライ
-		DataDownload.Create(URL).SetLoadListeneer(text => {
+		DataDownload.Create(URL).SetLoadListener(text => {
 			var downloaded = parse(text);
 			if (downloaded == null) {
 				return false;

@@ -253,22 +253,22 @@ public class ResultScene : SceneBase {
             // overlay, but only for modes up to Professional. The review prompt is then skipped on this
             // clear.
             if (openFlag && Model.Mode.Value <= StageParam.ModeValue.Professional && modeClearCount == 5) {
-                var param3 = new StageParam {
+                var nextModeParam = new StageParam {
                     Mode = Model.Mode.Value,
                 };
 
-                NavigationService.NavigateAsync("ResultNextModeScene", param3, LoadSceneMode.Additive).Subscribe();
+                NavigationService.NavigateAsync("ResultNextModeScene", nextModeParam, LoadSceneMode.Additive).Subscribe();
                 opened = true;
             }
             else if (openFlag) {
                 // レビューを促す
                 if (DataSerializer.GetData<string>(DataKeys.ReviewVersion.ToString(), string.Empty) != NativeUtilsPlugin.GetVersionName() && new int[] { 7, 20, 50, 100 }.Contains(modeClearCount)) {
-                    var param4 = new StageParam {
+                    var reviewParam = new StageParam {
                         Mode = Model.Mode.Value,
                         Level = Model.Level.Value
                     };
 
-                    NavigationService.NavigateAsync("ResultReviewScene", param4, LoadSceneMode.Additive).Subscribe();
+                    NavigationService.NavigateAsync("ResultReviewScene", reviewParam, LoadSceneMode.Additive).Subscribe();
                     opened = true;
                 }
             }

@@ -154,9 +154,8 @@ public class StageSelectScene : SceneBase {
 
         // 全100ステージ
         for (var i = 0; i < 100; i++) {
-            // Despite the names, column is the grid row (i / 5) and row is the column (i % 5).
-            var column = i / 5;
-            var row = i % 5;
+            var row = i / 5;
+            var column = i % 5;
 
             var obj = Instantiate(stageButtonPrefab);
             var stageButton = obj.GetComponent<StageButton>();
@@ -170,8 +169,8 @@ public class StageSelectScene : SceneBase {
             stageButton.Level = level;
             stageButton.Stage.Value = i + 1;
 
-            float offsetY = margin * (column + 1) + stageButtonSize.y * column;
-            float offsetX = margin * (row + 1) + stageButtonSize.x * row + addX;
+            float offsetY = margin * (row + 1) + stageButtonSize.y * row;
+            float offsetX = margin * (column + 1) + stageButtonSize.x * column + addX;
             // A negative y places rows downward from the top of the content.
             obj.GetComponent<RectTransform>().anchoredPosition = new Vector2(offsetX, -offsetY);
         }

@@ -22,7 +22,7 @@ public class TitleAnimation : MonoBehaviour {
 		animationBlocks.ToList().ForEach(b => b.gameObject.SetActive(true));
 
 		// Resets the blocks to transparent before the fade-in starts.
-		setAplhaColor(blockImages, 0);
+		setAlphaColor(blockImages, 0);
 		startAnimationSequence();
 	}
 
@@ -68,9 +68,9 @@ public class TitleAnimation : MonoBehaviour {
 	}
 
 	private void fadeInBlocks(Action onComplete) {
-		setAplhaColor(blockImages, 0);
+		setAlphaColor(blockImages, 0);
 		LeanTween.value(this.gameObject, val => {
-			setAplhaColor(blockImages, val);
+			setAlphaColor(blockImages, val);
 		}, 0.0f, 1.0f, 0.6f).setOnComplete(onComplete);
 	}
 
@@ -135,7 +135,7 @@ public class TitleAnimation : MonoBehaviour {
 
 			Image[] blockImages = blockLine.GetComponentsInChildren<Image>();
 			float alpha = (255 - count * 50)/255f;
-			setAplhaColor(blockImages, alpha);
+			setAlphaColor(blockImages, alpha);
 
 			blockLineList.Add(blockLine);
 		}
@@ -146,7 +146,7 @@ public class TitleAnimation : MonoBehaviour {
 		onComplete(repeat);		
 	}
 
-	private void setAplhaColor(Image[] images, float a) { 
+	private void setAlphaColor(Image[] images, float a) { 
 		foreach (var image in images) {
 			Color color = image.color;
 			color.a = a;

@@ -163,7 +163,7 @@ public class AppTests : GameTest
 		var heard = new List<string>();
 		var times = new List<float>();
 		using (var server = new Server(n => n == 0 ? "bad" : "good")) {
-			var download = DataDownload.Create(server.Url + "data.txt").SetLoadListeneer(text => {
+			var download = DataDownload.Create(server.Url + "data.txt").SetLoadListener(text => {
 				heard.Add(text);
 				times.Add(Time.time);
 				return text == "good";
