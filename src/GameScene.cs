@@ -408,9 +408,9 @@ public class GameScene : SceneBase {
 	    if (pauseStatus) {
 		    pauseStartTime = DateTime.UtcNow.Ticks;
 	    } else {
-		    // Ticks are 100 ns, so this threshold is 60 seconds away from the app. The screen then
-		    // pauses, and the interstitial is shown once play resumes.
-		    if (DateTime.UtcNow.Ticks - pauseStartTime > 600000000L) {
+		    // After more than a minute away from the app, the screen pauses, and the interstitial
+		    // is shown once play resumes.
+		    if (DateTime.UtcNow.Ticks - pauseStartTime > TimeSpan.TicksPerMinute) {
 			    // Show interstitial after pause
 			    pauseButton.onClick.Invoke();
 			    onResumeAction = () => AdManager.ShowLaunchInterstitial();

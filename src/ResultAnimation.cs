@@ -80,12 +80,10 @@ public class ResultAnimation : MonoBehaviour {
     // ターゲットポジションにセット
     panelRT.anchoredPosition = new Vector2(-canvasSize.x, 0.0f);
 
-    RectTransform rt;
     // テキストの位置調整
-    rt = resultTextRT.GetComponent<RectTransform>();
     // The text is placed just off the left edge, half the canvas plus half its own width from
     // center, then slides to x 0.
-    rt.anchoredPosition = new Vector2(-(canvasSize.x / 2.0f)-(rt.sizeDelta.x / 2.0f), rt.anchoredPosition.y);
+    resultTextRT.anchoredPosition = new Vector2(-(canvasSize.x / 2.0f)-(resultTextRT.sizeDelta.x / 2.0f), resultTextRT.anchoredPosition.y);
 
     // 星画像を非表示に設定、星の大きさを初期化
     starImageRTs.ToList().ForEach(starImageRT => {

@@ -288,11 +288,11 @@ public class StagePresenter : PresenterBase {
     blockCellValueList.ForEach((group) => {
       // Sorting by Row*Col puts the top-left cell first and the far end last for straight blocks
       // away from row 0 or col 0.
-      var cellValues = group.v.OrderBy((cellVal) => (int)(cellVal.Row * cellVal.Col));
+      var cellValues = group.v.OrderBy((cellVal) => cellVal.Row * cellVal.Col);
       var number = group.i + 1;
       var garbageBlockPresenter = createGarbageBlock(cellValues.First(), cellValues.Last(), number);
       blockPresenterMap.Add(number, garbageBlockPresenter);
-      Model.SetBlock((Cell)cellValues.First(), garbageBlockPresenter.Model);
+      Model.SetBlock(cellValues.First(), garbageBlockPresenter.Model);
     });
   }
 
@@ -302,9 +302,9 @@ public class StagePresenter : PresenterBase {
     var blockType = minCell.Row < maxCell.Row ? BlockType.Vertical : BlockType.Horizontal;
     // Size is the cell span plus one: cells (2,1) to (2,3) give 3-1+1 = 3.
     var blockSize = maxCell.Row + maxCell.Col - (minCell.Row + minCell.Col) + 1;
-    var blockObject = CreateGarbageBlockObject((BlockType)blockType, blockSize);
+    var blockObject = CreateGarbageBlockObject(blockType, blockSize);
     blockObject.transform.SetParent(this.transform);
-    return addBlockPresenter(blockObject, (BlockType)blockType, blockSize, minCell, number);
+    return addBlockPresenter(blockObject, blockType, blockSize, minCell, number);
   }
 
   // ブロック追加
