@@ -15,7 +15,7 @@ public class StageSelectModel {
 /// raised above the banner ad.
 /// </summary>
 public class StageSelectScene : SceneBase {
-    #region RecordTransform
+    #region RectTransform
     [SerializeField]
     private Canvas canvas;
     [SerializeField]
